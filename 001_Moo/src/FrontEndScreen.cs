@@ -2,6 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Fart;
+using MooGame = Fart.FartGame;
 
 namespace Moo
 {
@@ -330,11 +332,11 @@ namespace Moo
 
                 if (bFromStart)
                 {
-                    batch.Draw(MooGame.TitleBackground, screenSize, new Color(255, 255, 255, bgalpha));
+                    batch.Draw(MooGame.TitleBackground, screenSize, new Color(255, 255, 255, (int)bgalpha));
                 }
                 else
                 {
-                    batch.Draw(MooGame.NoTitleBackground, screenSize, new Color(255, 255, 255, bgalpha));
+                    batch.Draw(MooGame.NoTitleBackground, screenSize, new Color(255, 255, 255, (int)bgalpha));
                 }
             }
 
@@ -347,7 +349,7 @@ namespace Moo
             }
 
             Rectangle screenSizeR = new Rectangle(0, 0, (int)MooGame.SCREEN_SIZE_X, (int)720);
-            batch.Draw(MooGame.TitleBackground, screenSizeR, new Color(255, 255, 255, alpha));
+            batch.Draw(MooGame.TitleBackground, screenSizeR, new Color(255, 255, 255, (int)alpha));
 
                 int rectheight = 80;
                 int rectwidth = 400;
@@ -367,11 +369,11 @@ namespace Moo
                     {
                         if (currentSelected == i)
                         {
-                            batch.Draw(selectedTextures[i], rect, new Color(255, 255, 255, alpha));
+                            batch.Draw(selectedTextures[i], rect, new Color(255, 255, 255, (int)alpha));
                         }
                         else
                         {
-                            batch.Draw(unselectedTextures[i], rect, new Color(255, 255, 255, alpha));
+                            batch.Draw(unselectedTextures[i], rect, new Color(255, 255, 255, (int)alpha));
                         }
 
                         // Rows overlap by 5 px. Hidden options take no space.

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using MooGame = Fart.FartGame;
 
 namespace Moo
 {

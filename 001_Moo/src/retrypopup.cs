@@ -1,6 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
+using Fart;
+using MooGame = Fart.FartGame;
 
 namespace Moo
 {
@@ -103,7 +105,7 @@ namespace Moo
                     {
                         // go back to main game
                         MooGame.SoundManager.ReduceVoiceTimers();
-                        MooGame.MainScreen.NewGame(gameTime, true);
+                        MooGame.MainScreen.NewGame(gameTime);
                         return false;
                     }
                     else if (currentSelected == exitIdx)
@@ -202,11 +204,11 @@ namespace Moo
             {
                 if (currentSelected == retryIdx)
                 {
-                    spriteBatch.Draw(MooGame.RetrySel, rect, new Color(255, 255, 255, alpha));
+                    spriteBatch.Draw(MooGame.RetrySel, rect, new Color(255, 255, 255, (int)alpha));
                 }
                 else
                 {
-                    spriteBatch.Draw(MooGame.RetryUnSel, rect, new Color(255, 255, 255, alpha));
+                    spriteBatch.Draw(MooGame.RetryUnSel, rect, new Color(255, 255, 255, (int)alpha));
                 }
 
                 rect.Y += rectheight;
@@ -218,11 +220,11 @@ namespace Moo
             {
                 if (currentSelected == buyIdx)
                 {
-                    spriteBatch.Draw(MooGame.BuySel, rect, new Color(255, 255, 255, alpha));
+                    spriteBatch.Draw(MooGame.BuySel, rect, new Color(255, 255, 255, (int)alpha));
                 }
                 else
                 {
-                    spriteBatch.Draw(MooGame.BuyUnSel, rect, new Color(255, 255, 255, alpha));
+                    spriteBatch.Draw(MooGame.BuyUnSel, rect, new Color(255, 255, 255, (int)alpha));
                 }
 
                 rect.Y += rectheight;
@@ -233,11 +235,11 @@ namespace Moo
             // Exit is always shown, so it is drawn without an index check.
             if (currentSelected == exitIdx)
             {
-                spriteBatch.Draw(MooGame.ExitSel, rect, new Color(255, 255, 255, alpha));
+                spriteBatch.Draw(MooGame.ExitSel, rect, new Color(255, 255, 255, (int)alpha));
             }
             else
             {
-                spriteBatch.Draw(MooGame.ExitUnSel, rect, new Color(255, 255, 255, alpha));
+                spriteBatch.Draw(MooGame.ExitUnSel, rect, new Color(255, 255, 255, (int)alpha));
             }
 
 

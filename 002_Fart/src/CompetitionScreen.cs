@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using Moo;
 
 
 namespace Fart
@@ -167,7 +168,7 @@ namespace Fart
             byte g = (byte)(maxPerc * (perc * lightCol[idx].G + (1.0f - perc) * nextLightCol[idx].G));
             byte b = (byte)(maxPerc * (perc * lightCol[idx].B + (1.0f -perc) * nextLightCol[idx].B));
 
-            return new Color(r, g, b, 255);
+            return new Color(r, g, b, (byte)255);
         }
 
         public void LoadButtons(string fileName, float offset)
@@ -1076,7 +1077,7 @@ namespace Fart
 
             // The channel sums can go above 255. The byte cast then wraps them around instead of
             // capping at 255.
-            Color col = new Color((byte)(c0.R + c1.R + baseCol.R), (byte)(c0.G + c1.G + baseCol.G), (byte)(c0.B + c1.B + baseCol.B), 255);
+            Color col = new Color((byte)(c0.R + c1.R + baseCol.R), (byte)(c0.G + c1.G + baseCol.G), (byte)(c0.B + c1.B + baseCol.B), (byte)255);
 
             return col;
         }
@@ -1168,7 +1169,7 @@ namespace Fart
 
                 byte alpha = (byte)(perc * 255);
 
-                batch.Draw(FartGame.NoTitleBackground, rect, new Color(255, 255, 255, alpha));
+                batch.Draw(FartGame.NoTitleBackground, rect, new Color(255, 255, 255, (int)alpha));
             }
         }
 
