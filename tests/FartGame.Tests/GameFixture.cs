@@ -44,6 +44,7 @@ namespace Fart.Tests
             FartGame.RequestExit = false;
             FartGame.ControllerIdx = PlayerIndex.One;
             Guide.IsTrialMode = true;
+            FartGame.SoundManager.ClearVoiceTimers();
             Game.GotoFrontEnd();
             Run(0.1);
         }
@@ -85,6 +86,25 @@ namespace Fart.Tests
             Game.StartGame();
             FartGame.MainScreen.NewGame(Frame);
             return FartGame.MainScreen;
+        }
+
+        /// <summary>
+        /// What the action prints, such as the marketplace stand-in's line.
+        /// </summary>
+        public static string Printed(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         public static T Get<T>(object owner, string name)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Moo;
@@ -76,19 +75,9 @@ namespace Fart.Tests
         public void BuyReachesTheMarketplaceAndTheTrialStays()
         {
             CompetitionScreen s = EndedRound(0);
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                f.Press(Keys.Down, Keys.A);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string printed = GameFixture.Printed(() => f.Press(Keys.Down, Keys.A));
 
-            Assert.Contains("Marketplace", output.ToString());
+            Assert.Contains("Marketplace", printed);
             Assert.True(Guide.IsTrialMode);
             Assert.Same(s, f.Current);
             Assert.NotNull(Popup(s));

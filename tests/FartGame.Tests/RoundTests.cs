@@ -40,7 +40,8 @@ namespace Fart.Tests
             f.Game.StartGame();
             CompetitionScreen s = FartGame.MainScreen;
             f.Run(0.3);
-            Assert.True(GameFixture.Get<float>(FartGame.SoundManager, "voiceCountdown") > 0);
+            // Only the welcome line sets an 8 s cool-down.
+            Assert.InRange(GameFixture.Get<float>(FartGame.SoundManager, "voiceCountdown"), 7.0f, 8.0f);
             Assert.Equal(2, GameFixture.Get<int>(FartGame.SoundManager, "requestedBackIdx"));
 
             f.Run(2.0);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Moo;
@@ -92,25 +90,18 @@ namespace Fart.Tests
         [Fact]
         public void BuyReachesTheMarketplaceAndTheGameStaysInTrial()
         {
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
+            f.Press(Keys.Down, Keys.Down);
+            Screen menu = f.Current;
+            string printed = GameFixture.Printed(() =>
             {
-                f.Press(Keys.Down, Keys.Down);
-                Screen menu = f.Current;
                 f.Press(Keys.A);
                 f.Run(1.0);
+            });
 
-                Assert.Contains("Marketplace", output.ToString());
-                Assert.True(Guide.IsTrialMode);
-                Assert.IsType<FrontEndScreen>(f.Current);
-                Assert.NotSame(menu, f.Current);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            Assert.Contains("Marketplace", printed);
+            Assert.True(Guide.IsTrialMode);
+            Assert.IsType<FrontEndScreen>(f.Current);
+            Assert.NotSame(menu, f.Current);
         }
 
         [Fact]
