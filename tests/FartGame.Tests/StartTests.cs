@@ -16,7 +16,7 @@ namespace Fart.Tests
             ProcessStartInfo start = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
             using (Process process = Process.Start(start))
             {
-                if (!process.WaitForExit(5000))
+                if (!process.WaitForExit(2000))
                 {
                     process.Kill();
                 }
@@ -53,7 +53,7 @@ namespace Fart.Tests
                     for (int i = 0; i < 100 && window == ""; i++)
                     {
                         Thread.Sleep(100);
-                        window = Run("xdotool", "search --pid " + game.Id);
+                        window = Run("xdotool", "search --onlyvisible --pid " + game.Id).Split('\n')[0];
                     }
 
                     Assert.True(WaitForColour(game, window, 640, 360, "#FAFAFA"), "the logo");
