@@ -190,9 +190,16 @@ namespace Moo
             {
                 if (idx == playingBackIdx)
                 {
+                    // A cancelled fade may have left the track part way, so the slide starts from
+                    // the volume it plays at now.
+                    playingVolume = playingBackground.Volume;
                     if (playingVolume != vol)
                     {
                         changeVolume = vol;
+                    }
+                    else
+                    {
+                        changeVolume = -1f;
                     }
                     // Cancels any timed fade so the volume slide takes effect on the next update.
                     totalFadeTime = -1;

@@ -212,9 +212,16 @@ namespace Fart
                 // if we're already playing the same file, just update the volume
                 if (idx == playingBackIdx)
                 {
+                    // A cancelled fade may have left the track part way, so the ramp starts from
+                    // the volume it plays at now.
+                    playingVolume = playingBackground.Volume;
                     if (playingVolume != vol)
                     {
                         changeVolume = vol;
+                    }
+                    else
+                    {
+                        changeVolume = -1;
                     }
                     // Same track, so any timed fade is cancelled and the volume ramps toward vol
                     // instead.

@@ -78,6 +78,18 @@ namespace Fart.Tests
         }
 
         [Fact]
+        public void BDuringTheMusicFadeInStillBringsItToFullVolume()
+        {
+            FartGame.SoundManager.ClearBackGround();
+            f.Game.GotoFrontEnd();
+            f.Run(0.3);
+            f.Press(Keys.B);
+
+            f.Run(3.0);
+            Assert.Equal(0.6f, FartGame.SoundManager.PlayingBackground.Volume, 3);
+        }
+
+        [Fact]
         public void NewGameStartsARoundAfterTheFade()
         {
             f.Press(Keys.A);
