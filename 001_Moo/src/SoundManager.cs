@@ -161,6 +161,10 @@ namespace Moo
             {
                 changeVolume = vol;
             }
+            else
+            {
+                changeVolume = -1f;
+            }
         }
 
 		public void PlaySFX(int effect, float vol)

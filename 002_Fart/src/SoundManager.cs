@@ -172,10 +172,14 @@ namespace Fart
             float volTweak = 1.0f;
             vol = vol * volTweak;
             fadeSpeed = spd;
-            // An equal volume leaves any earlier pending target in place.
+            // An equal volume drops any earlier pending target, so the volume stays put.
             if (playingVolume != vol)
             {
                 changeVolume = vol;
+            }
+            else
+            {
+                changeVolume = -1;
             }
         }
 
