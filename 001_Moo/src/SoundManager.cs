@@ -291,7 +291,6 @@ namespace Moo
                 if (currFadetime < 0)
                 {
                     playingBackground.Volume = playingVolume;
-                    changeVolume = -1f;
                     totalFadeTime = -1f;
                     currFadetime = totalFadeTime;
                     return;

@@ -330,7 +330,6 @@ namespace Fart
                 if (currFadetime < 0)
                 {
                     playingBackground.Volume = playingVolume;
-                    changeVolume = -1;
                     totalFadeTime = -1;
                     currFadetime = totalFadeTime;
                 }
