@@ -258,6 +258,7 @@ namespace Moo
                 if (currFadetime < 0)
                 {
                     playingBackground.Stop();
+                    playingBackground.Dispose();
                     playingBackground = background[requestedBackIdx - 1].CreateInstance();
                     playingBackground.IsLooped = true;
                     // Starts at almost zero rather than 0 so the fade-in ramp below takes over
@@ -330,6 +331,7 @@ namespace Moo
             if (playingBackground != null)
             {
                 playingBackground.Stop();
+                playingBackground.Dispose();
                 playingBackground = null;
             }
         }

@@ -294,6 +294,7 @@ namespace Fart
                 if (currFadetime < 0)
                 {
                     playingBackground.Stop();
+                    playingBackground.Dispose();
                     playingBackground = background[requestedBackIdx - 1].CreateInstance();
                     playingBackground.IsLooped = true;
                     // The new track starts almost silent, and the fade-in branch raises it to
@@ -382,6 +383,7 @@ namespace Fart
             if (playingBackground != null)
             {
                 playingBackground.Stop();
+                playingBackground.Dispose();
                 playingBackground = null;
             }
         }
