@@ -465,6 +465,7 @@ namespace Fart
                 {
                     return;
                 }
+                missTimers[type] = CANT_MISS_TIME;
             }
 
             // missingTime stays 0 when the press comes from the player, so the cross then appears
