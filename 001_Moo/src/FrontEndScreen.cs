@@ -319,7 +319,7 @@ namespace Moo
             // same way.
             if (fadeOutLevel < 10)
             {
-                alpha = (byte)((fadeOutLevel / 1f) * 255f);
+                alpha = (byte)((MathHelper.Max(fadeOutLevel, 0f) / 1f) * 255f);
             }
 
 
