@@ -471,9 +471,9 @@ namespace Fart
             // missingTime stays 0 when the press comes from the player, so the cross then appears
             // on the hit line.
             Vector2 pos = new Vector2(buttonXPositions[type], BUTTON_Y_LINE + Y_POS_PER_OFFSET * missingTime * songButtonAdjust);
-            Vector2 vel = pos - new Vector2(0, 50);
+            Vector2 endPos = pos - new Vector2(0, 50);
 
-            Particle particle = new Particle(pos, vel, 3.0f, FartGame.CrossImage, Y_POS_PER_OFFSET, Y_POS_PER_OFFSET);
+            Particle particle = new Particle(pos, endPos, 3.0f, FartGame.CrossImage, Y_POS_PER_OFFSET, Y_POS_PER_OFFSET);
             FartGame.ParticleManager.AddParticle(particle, 1);
 
             // Only the target drops here. CheckFartLevel moves the shown level toward the target
@@ -523,9 +523,9 @@ namespace Fart
 
             Vector2 pos = new Vector2(buttonXPositions[type], BUTTON_Y_LINE + Y_POS_PER_OFFSET * missingTime * songButtonAdjust);
                                       
-            Vector2 vel = pos - new Vector2(0, 50);
+            Vector2 endPos = pos - new Vector2(0, 50);
 
-            Particle particle = new Particle(pos, vel, 3.0f, FartGame.TickImage, Y_POS_PER_OFFSET, Y_POS_PER_OFFSET);
+            Particle particle = new Particle(pos, endPos, 3.0f, FartGame.TickImage, Y_POS_PER_OFFSET, Y_POS_PER_OFFSET);
             FartGame.ParticleManager.AddParticle(particle, 1);
 
             theGuy.AddGuyFartParticle();
@@ -804,12 +804,12 @@ namespace Fart
 
         public void AddFartParticle(Vector2 pos, float speed, float time, float startSize, float endSize)
         {
-            Vector2 vel = pos - new Vector2(0.0f, speed * time);
-            vel.X = vel.X + FartGame.GeneralRandom.Next(0, 400);
-            Particle particle = new Particle(pos, vel, time, MistImages[FartGame.GeneralRandom.Next(0, 2)], startSize, endSize);
+            Vector2 endPos = pos - new Vector2(0.0f, speed * time);
+            endPos.X = endPos.X + FartGame.GeneralRandom.Next(0, 400);
+            Particle particle = new Particle(pos, endPos, time, MistImages[FartGame.GeneralRandom.Next(0, 2)], startSize, endSize);
 
-            int d = FartGame.GeneralRandom.Next(0, 255);
-            Color col = new Color((byte)d, (byte)255, (byte)0, (byte)255);
+            int red = FartGame.GeneralRandom.Next(0, 255);
+            Color col = new Color((byte)red, (byte)255, (byte)0, (byte)255);
             particle.Tint = col;
 
             FartGame.ParticleManager.AddParticle(particle, 0);
@@ -1065,9 +1065,9 @@ namespace Fart
         public void DrawFartBar(SpriteBatch batch)
         {
             // The bar is 400 px tall at full level and grows upward from y = 680.
-            int baht = (int)(fartLevel * 400);
+            int barHeight = (int)(fartLevel * 400);
 
-            Rectangle rect = new Rectangle(1075, 680 - baht, 82, baht);
+            Rectangle rect = new Rectangle(1075, 680 - barHeight, 82, barHeight);
             batch.Draw(FartGame.BlankWhite, rect, new Color(0, 160, 16, 255));
         }
 

@@ -28,10 +28,10 @@ namespace Moo
         private int buyIdx;
         private int exitIdx;
 
-        public RetryPopup(Texture2D top, string sc, int imPlay)
+        public RetryPopup(Texture2D top, string score, int imPlay)
         {
             topPic = top;
-            scoreString = sc;
+            scoreString = score;
             title = "";
             UpdateSelections();
 

@@ -154,8 +154,8 @@ namespace Moo
         /// </summary>
         public void ChangeVolume(float vol, float spd)
         {
-            float multiplyerssss = 1.0f;
-            vol *= multiplyerssss;
+            float volTweak = 1.0f;
+            vol *= volTweak;
             fadeSpeed = spd;
             if (playingVolume != vol)
             {
@@ -172,15 +172,15 @@ namespace Moo
             if (MooGame.SOUND_OFF)
                 return;
 
-            float multiplyerssss = 1.0f;
-            vol *= multiplyerssss;
+            float volTweak = 1.0f;
+            vol *= volTweak;
             Sfxs[effect].Play(vol, 0, 0);
 		}
 
         public void PlayBackground(int idx, float fadetime, float vol, bool loop)
         {
-            float multiplyerssss = 1.0f;
-            vol *= multiplyerssss;
+            float volTweak = 1.0f;
+            vol *= volTweak;
 
             if (MooGame.MUSIC_OFF)
             {
