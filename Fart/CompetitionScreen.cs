@@ -823,28 +823,28 @@ namespace Fart
             {
                 if ((Guide.IsTrialMode == true) && (FartGame.TrialTune > 2))
                 {
-                    val = 4;
+                    val = SoundManager.PART_TRIAL;
                 }
                 else if (goTimer > 100)
                 {
-                    val = 5;
+                    val = SoundManager.PART_OVERGOOD;
                 }
                 else
                 {
-                    val = 6;
+                    val = SoundManager.PART_OVERBAD;
                 }
             }
             else if (goTimer < 10.0f)
             {
-                val = 1;
+                val = SoundManager.PART_WELCOME2;
             }
             else if (fartLevel > 0.95f)
             {
-                val = 2;
+                val = SoundManager.PART_GOOD;
             }
             else
             {
-                val = 3;
+                val = SoundManager.PART_BAD;
             }
             if (val >= 0)
             {
@@ -905,7 +905,7 @@ namespace Fart
             {
                 cheerVolume = CHEER_VOLUME;
                 CheckAndPlaybackground(1);
-                FartGame.SoundManager.PlayVoice(0);
+                FartGame.SoundManager.PlayVoice(SoundManager.PART_WELCOME1);
 
                 newGameTimer -= elapsed;
                 if (newGameTimer <= 0.0f)
@@ -1124,7 +1124,7 @@ namespace Fart
 
         public void DrawScene(SpriteBatch batch, float elapsed)
         {
-            Rectangle rect = new Rectangle(0, 0, 1280, 720);
+            Rectangle rect = new Rectangle(0, 0, FartGame.SCREEN_SIZE_X, 720);
 
             batch.Draw(FartGame.BlankWhite, rect, new Color(64, 64, 64, 255));
 
@@ -1176,7 +1176,7 @@ namespace Fart
 
         public override void Draw(GameTime gameTime)
         {
-            Rectangle rect = new Rectangle(0, 0, 1280, 720);
+            Rectangle rect = new Rectangle(0, 0, FartGame.SCREEN_SIZE_X, 720);
             batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;

@@ -79,7 +79,7 @@ namespace Moo
         /// Lengths must match the arrays loaded below, because PlayVoice picks an index with
         /// Random.Next(numVoices[part]).
         /// </summary>
-        int[] numVoices = new int[7];
+        int[] numVoices = new int[NUM_PARTS];
         SoundEffect[] crowdSounds = new SoundEffect[NUM_CROWDSOUNDS];
 
         public void LoadContent()
