@@ -473,7 +473,7 @@ namespace Fart
             Vector2 pos = new Vector2(buttonXPositions[type], BUTTON_Y_LINE + Y_POS_PER_OFFSET * missingTime * songButtonAdjust);
             Vector2 endPos = pos - new Vector2(0, 50);
 
-            Particle particle = new Particle(pos, endPos, 3.0f, FartGame.CrossImage, Y_POS_PER_OFFSET, Y_POS_PER_OFFSET);
+            Particle particle = new Particle(pos, endPos, 3.0f, FartGame.CrossImage, BUTTON_SIZE, BUTTON_SIZE);
             FartGame.ParticleManager.AddParticle(particle, 1);
 
             // Only the target drops here. CheckFartLevel moves the shown level toward the target
@@ -525,7 +525,7 @@ namespace Fart
                                       
             Vector2 endPos = pos - new Vector2(0, 50);
 
-            Particle particle = new Particle(pos, endPos, 3.0f, FartGame.TickImage, Y_POS_PER_OFFSET, Y_POS_PER_OFFSET);
+            Particle particle = new Particle(pos, endPos, 3.0f, FartGame.TickImage, BUTTON_SIZE, BUTTON_SIZE);
             FartGame.ParticleManager.AddParticle(particle, 1);
 
             theGuy.AddGuyFartParticle();
@@ -856,21 +856,21 @@ namespace Fart
         {
             if (backGroundIdx != idx && backChangetimer <= 0)
             {
-                // This is reused as a low volume for the cheer background. The volume has no link
-                // to life loss.
-                float volume = LIFE_LOSS_PER_MISS;
+                // Seconds the old track takes to fade out: short before the cheer, longest after
+                // the title music.
+                float fadeTime = 0.10f;
 
                 if (idx == 1)
                 {
-                    volume = 1.0f;
+                    fadeTime = 1.0f;
                 }
 
                 if (FartGame.SoundManager.playingBackIdx == 3)
                 {
-                    volume = 2.5f;
+                    fadeTime = 2.5f;
                 }
 
-                FartGame.SoundManager.PlayBackground(idx + 1, volume, cheerVolume, true);
+                FartGame.SoundManager.PlayBackground(idx + 1, fadeTime, cheerVolume, true);
                 // After a change, the background is held for 3 seconds so quick hits and misses do
                 // not switch it back and forth.
                 backChangetimer = 3.0f;
@@ -1105,7 +1105,7 @@ namespace Fart
                         {
                             cr = 0.0f;
                         }
-                        crowdTimer = 0.3f + cr*CANT_MISS_TIME;
+                        crowdTimer = 0.3f + cr*0.80f;
                     }
 
                     if (crowdFrame == 1)
@@ -1142,11 +1142,11 @@ namespace Fart
 
             batch.Draw(CrowdImages[crowdIdx], rect, col);
 
-            col = GetLightingResult(new Color(125, 125, 125), BUTTON_SIZE, 100);
+            col = GetLightingResult(new Color(125, 125, 125), 30, 100);
 
             batch.Draw(StageImage, rect, col);
 
-            Color bannerCol = GetLightingResult(new Color(130, 130, 130), BUTTON_SIZE, BUTTON_SIZE);
+            Color bannerCol = GetLightingResult(new Color(130, 130, 130), 30, 30);
 
             FartGame.ParticleManager.RenderParticles(0, batch);
 
