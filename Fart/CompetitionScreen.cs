@@ -142,7 +142,7 @@ namespace Fart
         {
             lightCol[idx] = nextLightCol[idx];
 
-            nextLightCol[idx] = new Color((byte)FartGame.GeneralRandom.Next(0, 256), (byte)FartGame.GeneralRandom.Next(0, 256), (byte)FartGame.GeneralRandom.Next(0, 256));
+            nextLightCol[idx] = new Color(FartGame.GeneralRandom.Next(0, 256), FartGame.GeneralRandom.Next(0, 256), FartGame.GeneralRandom.Next(0, 256));
 
             lightChangeTotalTime[idx] = 0.5f + 3.0f * (float)FartGame.GeneralRandom.NextDouble();
             if (idx == 0)
@@ -162,7 +162,7 @@ namespace Fart
                 perc = 0;
             }
             
-            float maxPerc = (float)max / 255.0f;
+            float maxPerc = max / 255.0f;
 
             byte r = (byte)(maxPerc * (perc * lightCol[idx].R + (1.0f-perc) * nextLightCol[idx].R));
             byte g = (byte)(maxPerc * (perc * lightCol[idx].G + (1.0f - perc) * nextLightCol[idx].G));
@@ -341,7 +341,7 @@ namespace Fart
             fartLevel = 1.0f;
             fartTargetLevel = 1.0f;
             currentLoopTime = 0;
-            goStartTime = 0.001f * (float)(Environment.TickCount);
+            goStartTime = 0.001f * Environment.TickCount;
 
             newGameTimer = -100.0f;
             retryPopup = null;
@@ -809,7 +809,7 @@ namespace Fart
             Particle particle = new Particle(pos, endPos, time, MistImages[FartGame.GeneralRandom.Next(0, 2)], startSize, endSize);
 
             int red = FartGame.GeneralRandom.Next(0, 255);
-            Color col = new Color((byte)red, (byte)255, (byte)0, (byte)255);
+            Color col = new Color(red, 255, 0, 255);
             particle.Tint = col;
 
             FartGame.ParticleManager.AddParticle(particle, 0);
@@ -937,7 +937,7 @@ namespace Fart
 
                 // The score is wall-clock seconds since NewGame, based on TickCount, so it is not
                 // affected by game-time scaling.
-                goTimer = 0.001f * (float)(Environment.TickCount) - goStartTime;
+                goTimer = 0.001f * Environment.TickCount - goStartTime;
 
                 for (int i = 0; i < 2; i++)
                 {

@@ -328,7 +328,7 @@ namespace Moo
             if (backgroundfadeLevel>0)
             {
                 byte bgalpha = (byte)((backgroundfadeLevel) * 255f);
-                Rectangle screenSize = new Rectangle(0, 0, (int)MooGame.SCREEN_SIZE_X, (int) 720);
+                Rectangle screenSize = new Rectangle(0, 0, MooGame.SCREEN_SIZE_X, 720);
 
                 if (bFromStart)
                 {
@@ -348,12 +348,12 @@ namespace Moo
                 return;
             }
 
-            Rectangle screenSizeR = new Rectangle(0, 0, (int)MooGame.SCREEN_SIZE_X, (int)720);
+            Rectangle screenSizeR = new Rectangle(0, 0, MooGame.SCREEN_SIZE_X, 720);
             batch.Draw(MooGame.TitleBackground, screenSizeR, new Color(255, 255, 255, (int)alpha));
 
                 int rectheight = 80;
                 int rectwidth = 400;
-                int rectxcorner = (int)(640 - (rectwidth / 2));
+                int rectxcorner = 640 - (rectwidth / 2);
                 int rectycorner = 310;
                 // In trial mode the menu starts 30 px higher so the extra buy row still fits.
                 if (Guide.IsTrialMode)

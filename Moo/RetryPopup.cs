@@ -160,14 +160,14 @@ namespace Moo
         {
 
 
-            Rectangle screenSizeR = new Rectangle(0, 0, (int)MooGame.SCREEN_SIZE_X, (int)720);
+            Rectangle screenSizeR = new Rectangle(0, 0, MooGame.SCREEN_SIZE_X, 720);
             spriteBatch.Draw(topPic, screenSizeR, new Color(255, 255, 255, 255));
 
             Vector2 orig = new Vector2(0f, 0f);
 
             int rectheight = 80;
             int rectwidth = 400;
-            int rectxcorner = (int)(640 - (rectwidth / 2));
+            int rectxcorner = 640 - (rectwidth / 2);
 
             int topt = 260;
             byte alpha = 255;

@@ -390,8 +390,8 @@ namespace Moo
             }
             float vol = 1f;
 
-            int idx = MooGame.GeneralRandom.Next(numVoices[(int)part]);
-            SoundEffect theSound = voiceParts[(int)part][idx];
+            int idx = MooGame.GeneralRandom.Next(numVoices[part]);
+            SoundEffect theSound = voiceParts[part][idx];
             theSound.Play(vol, 0, 0);
 
             if (part == PART_WELCOME1)
