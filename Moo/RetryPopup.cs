@@ -148,7 +148,7 @@ namespace Moo
                 pressTimer -= deltaTime;
             }
 
-            // Keeps background track 1, Crowd0, active while the popup is shown.
+            // Keeps the round's background 1, the Crowd1 loop, playing while the popup is shown.
             MooGame.MainScreen.CheckAndPlaybackground(1);
 
 
